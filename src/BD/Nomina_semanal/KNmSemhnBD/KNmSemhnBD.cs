@@ -1,0 +1,538 @@
+using System;
+using System.ServiceModel;
+using System.Runtime.InteropServices;
+using KNmSemhnBD.ServiceReference;
+using KactusDiscovery;
+
+namespace KNmSemhnBD
+{
+    [ComVisible(true)]
+    [Guid("0DD81B4A-3251-4120-BE2E-F04233A1CD45")]
+    public interface IAppServerBridge
+    {
+        void Set_Appserver(string valueA, string valueB);
+        int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
+        int Generic(object pDataIN, out object pDataOUT);
+        DateTime BuscarFechaServidor();
+        void ActualizarSalidas(string pStCodProg);
+        void BuscarPathProgramaArreglo(object pArrPrograma, string pStParams, string pStTipUsua, string pStCodUsua, out object pDataOUT);
+        int GenerarRMT(object pDataIN);
+        void AsignaEmpresa(object pDataIN);
+        int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError);
+
+    }
+
+    [Guid("B8DB0147-2954-4BED-BB81-AB8CBAD358EC")]
+    [ClassInterface(ClassInterfaceType.AutoDual)]
+    [ComVisible(true)]
+    [ProgId("KNmSemhnBD.KNmSemhn")]
+    public class KNmSemhn : IAppServerBridge, Midas.IAppServer, IDisposable
+    {
+        string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+
+        IKNmSemhnWCF com;
+        
+        // Work around for keeping data to re-login
+        private object g_data_in = null;
+        private object g_data_out = null;
+        private string g_Txterror = null;
+        private string g_valueA = null;
+        private string g_valueB = null;
+
+
+        public KNmSemhn()
+        {
+
+        }
+
+        private void InicializaServer()
+        {
+            Set_Appserver(g_valueA, g_valueB);
+            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
+                throw new COMException(g_Txterror);
+        }
+
+        #region IAppServer Members
+
+        public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
+        {
+            try
+            {
+                var result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+
+                return (result == null) ? DBNull.Value : result;
+            }
+            catch (FaultException ex)
+            {
+                throw new COMException(ex.Message);
+            }
+            catch (CommunicationException ex)
+            {
+                InicializaServer();
+                var result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                return (result == null) ? DBNull.Value : result;
+            } 
+            catch (TimeoutException ex)
+            {
+                InicializaServer();
+                var result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                return (result == null) ? DBNull.Value : result;
+            }
+            catch (Exception ex)
+            {
+                throw new COMException(ex.GetType().FullName + ex.Message);
+            }
+        }
+
+        public object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref object Params, ref object OwnerData)
+        {
+            if (CommandText == null) CommandText = "";
+            if (Params is System.DBNull) Params = "";
+
+            object[] pars;
+            if (Params is object[] && !(Params is System.DBNull))
+                pars = (object[])Params;
+            else
+            {
+                pars = new object[1];
+                pars[0] = Params;
+            }
+
+            try
+            {
+                var result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref pars, ref OwnerData);
+                Params = "";
+                return result;
+            }
+            catch (FaultException ex)
+            {
+                throw new COMException(ex.Message);
+            }
+            catch (CommunicationException ex)
+            {
+                InicializaServer();
+                var result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref pars, ref OwnerData);
+                Params = "";
+                return result;
+            } 
+            catch (TimeoutException ex)
+            {
+                InicializaServer();
+                var result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref pars, ref OwnerData);
+                Params = "";
+                return result;
+            }
+            catch (Exception ex)
+            {
+                throw new COMException(ex.GetType().FullName + ex.Message);
+            }
+        }
+
+        public object AS_DataRequest(string ProviderName, object Data)
+        {
+            object[] pars;
+            if (!(Data is System.DBNull))
+                pars = (object[])Data;
+            else
+            {
+                pars = new object[1];
+                pars[0] = "";
+            }
+
+            try
+            {
+                var result = com.AS_DataRequest(ProviderName, pars);
+                return result;
+            }
+            catch (FaultException ex)
+            {
+                throw new COMException(ex.Message);
+            }
+            catch (CommunicationException ex)
+            {
+                InicializaServer();
+                var result = com.AS_DataRequest(ProviderName, pars);
+                return result;
+            }
+            catch (TimeoutException ex)
+            {
+                throw new COMException(ex.GetType().FullName + Message);
+            }
+            catch (Exception ex)
+            {
+                throw new COMException(ex.GetType().FullName + ex.Message);
+            }
+        }
+
+        public object AS_GetProviderNames()
+        {
+            try
+            {
+                return com.AS_GetProviderNames();
+            }
+            catch (FaultException ex)
+            {
+                throw new COMException(ex.Message);
+            }
+            catch (CommunicationException ex)
+            {
+                InicializaServer();
+                return com.AS_GetProviderNames();
+            }
+            catch (TimeoutException ex)
+            {
+                throw new COMException(ex.GetType().FullName + Message);
+            }
+            catch (Exception ex)
+            {
+                throw new COMException(ex.GetType().FullName + ex.Message);
+            }
+        }
+
+        public object AS_GetParams(string ProviderName, ref object OwnerData)
+        {
+            try
+            {
+                return com.AS_GetParams(ProviderName, ref OwnerData);
+            }
+            catch (FaultException ex)
+            {
+                throw new COMException(ex.Message);
+            }
+            catch (CommunicationException ex)
+            {
+                InicializaServer();
+                return com.AS_GetParams(ProviderName, ref OwnerData);
+            }
+            catch (TimeoutException ex)
+            {
+                throw new COMException(ex.GetType().FullName + Message);
+            }
+            catch (Exception ex)
+            {
+                throw new COMException(ex.GetType().FullName + ex.Message);
+            }
+        }
+
+        public object AS_RowRequest(string ProviderName, object Row, int RequestType, ref object OwnerData)
+        {
+            try
+            {
+                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+            }
+            catch (FaultException ex)
+            {
+                throw new COMException(ex.Message);
+            }
+            catch (CommunicationException ex)
+            {
+                InicializaServer();
+                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+            } 
+            catch (TimeoutException ex)
+            {
+                throw new COMException(ex.GetType().FullName + Message);
+            }
+            catch (Exception ex)
+            {
+                throw new COMException(ex.GetType().FullName + ex.Message);
+            }
+        }
+
+        public void AS_Execute(string ProviderName, string CommandText, ref object Params, ref object OwnerData)
+        {
+            try
+            {
+                com.AS_Execute(ProviderName, CommandText, ref Params, ref OwnerData);
+            }
+            catch (FaultException ex)
+            {
+                throw new COMException(ex.Message);
+            }
+            catch (CommunicationException ex)
+            {
+                throw new COMException(ex.Message);
+            }
+            catch (TimeoutException ex)
+            {
+                throw new COMException(ex.GetType().FullName + Message);
+            }
+            catch (Exception ex)
+            {
+                throw new COMException(ex.GetType().FullName + ex.Message);
+            }
+        }
+
+        #endregion
+        
+        #region Additional API Functions
+        public void Set_Appserver(string valueA, string valueB)
+        {
+            g_valueA = valueA;
+            g_valueB = valueB;
+            
+            com = new ServiceWrapper<IKNmSemhnWCF>(valueA, valueB).Channel;
+            
+        }
+        private void OnChannelFaulted(object sender, EventArgs e)
+        {
+            
+        }
+
+        public int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError)
+        {
+            try
+            {
+                g_data_in = p_data_in;
+
+                var data_in = (object[])p_data_in;
+                object[] data_out;
+
+                var result = com.ProgramLogin(data_in, out data_out, out p_txtError);
+                
+                p_data_out = data_out;
+                return result;
+            }
+            catch (FaultException ex)
+            {
+                throw new COMException(ex.Message);
+            }
+            catch (CommunicationException ex)
+            {
+                p_data_out = 0;
+                p_txtError = ex.Message;
+                return 0;                
+            }
+            catch (TimeoutException ex)
+            {
+                p_data_out = 0;
+                p_txtError = ex.Message;
+                return 0;
+            }
+            catch (Exception ex)
+            {
+                throw new COMException(ex.Message);
+            }
+        }
+
+        public int Generic(object pDataIN, out object pDataOUT)
+        {
+            object[] parse;
+            if (pDataIN is System.DBNull)
+            {
+                parse = new object[1];
+                parse[0] = "";
+            }
+            else
+                parse = (object[])pDataIN;
+
+            try
+            {
+                object[] pDataOut;
+
+                var result = com.Generic(parse, out pDataOut);
+
+                pDataOUT = pDataOut;
+                return result;
+            }
+            catch (FaultException ex)
+            {
+                throw new COMException(ex.Message);
+            }
+            catch (CommunicationException ex)
+            {
+                throw new COMException(ex.GetType().FullName + Message);
+            }
+            catch (TimeoutException ex)
+            {
+                throw new COMException(ex.GetType().FullName + Message);
+            }
+            catch (Exception ex)
+            {
+                throw new COMException(ex.GetType().FullName + ex.Message);
+            }
+        }
+
+        public DateTime BuscarFechaServidor()
+        {
+            try
+            {
+                return com.BuscarFechaServidor();
+            }
+            catch (FaultException ex)
+            {
+                throw new COMException(ex.Message);
+            }
+            catch (CommunicationException ex)
+            {
+                throw new COMException(ex.GetType().FullName + "  " + Message);
+            }
+            catch (TimeoutException ex)
+            {
+                throw new COMException(ex.GetType().FullName + "  " + Message);
+            }
+            catch (Exception ex)
+            {
+                throw new COMException(ex.GetType().FullName + "  " + ex.Message);
+            }
+        }
+
+        public void ActualizarSalidas(string pStCodProg)
+        {
+            try
+            {
+                com.ActualizarSalidas(pStCodProg);
+            }
+            catch (FaultException ex)
+            {
+                throw new COMException(ex.Message);
+            }
+            catch (CommunicationException ex)
+            {
+                throw new COMException(ex.GetType().FullName + "  " + Message);
+            }
+            catch (TimeoutException ex)
+            {
+                throw new COMException(ex.GetType().FullName + "  " + Message);
+            }
+            catch (Exception ex)
+            {
+                throw new COMException(ex.GetType().FullName + "  " + ex.Message);
+            }
+        }
+
+        public void BuscarPathProgramaArreglo(object pArrPrograma, string pStParams, string pStTipUsua, string pStCodUsua, out object pDataOUT)
+        {
+            try
+            {
+                var pArrPrograma_trans = (object[])pArrPrograma;
+                object[] pDataOut;
+
+                com.BuscarPathProgramaArreglo(pArrPrograma_trans, pStParams, pStTipUsua, pStCodUsua, out pDataOut);
+
+                pDataOUT = pDataOut;
+            }
+            catch (FaultException ex)
+            {
+                throw new COMException(ex.Message);
+            }
+            catch (CommunicationException ex)
+            {
+                throw new COMException(ex.GetType().FullName + "  " + Message);
+            }
+            catch (TimeoutException ex)
+            {
+                throw new COMException(ex.GetType().FullName + "  " + Message);
+            }
+            catch (Exception ex)
+            {
+                throw new COMException(ex.GetType().FullName + "  " + ex.Message);
+            }
+        }
+
+        public int GenerarRMT(object pDataIN)
+        {
+            try
+            {
+                var psDataIN = (object[])pDataIN;
+
+                var result = com.GenerarRMT(psDataIN);
+
+                return result;
+            }
+            catch (FaultException ex)
+            {
+                throw new COMException(ex.Message);
+            }
+            catch (CommunicationException ex)
+            {
+                throw new COMException(ex.GetType().FullName + "  " + Message);
+            }
+            catch (TimeoutException ex)
+            {
+                throw new COMException(ex.GetType().FullName + "  " + Message);
+            }
+            catch (Exception ex)
+            {
+                throw new COMException(ex.GetType().FullName + "  " + ex.Message);
+            }
+        }
+
+        public void AsignaEmpresa(object pDataIN)
+        {
+            try
+            {
+                var parsed = (object[])pDataIN;
+                com.AsignaEmpresa(parsed);
+            }
+            catch (FaultException ex)
+            {
+                throw new COMException(ex.Message);
+            }
+            catch (CommunicationException ex)
+            {
+                throw new COMException(ex.GetType().FullName + "  " + Message);
+            }
+            catch (TimeoutException ex)
+            {
+                throw new COMException(ex.GetType().FullName + "  " + Message);
+            }
+            catch (Exception ex)
+            {
+                throw new COMException(ex.GetType().FullName + "  " + ex.Message);
+            }
+        }
+
+        public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
+        {
+            try
+            {
+                var psDataIN = (object[])pDataIN;
+                object[] psDataOUT;
+                var result = com.EjecutarSQL(psDataIN, out psDataOUT, out pStError);
+                pDataOUT = psDataOUT;
+                return result;
+            }
+            catch (FaultException ex)
+            {
+                throw new COMException(ex.Message);
+            }
+            catch (CommunicationException ex)
+            {
+                InicializaServer();
+                var psDataIN = (object[])pDataIN;
+                object[] psDataOUT;
+                var result = com.EjecutarSQL(psDataIN, out psDataOUT, out pStError);
+                pDataOUT = psDataOUT;
+                return result;
+            }
+            catch (TimeoutException ex)
+            {
+                InicializaServer();
+                var psDataIN = (object[])pDataIN;
+                object[] psDataOUT;
+                var result = com.EjecutarSQL(psDataIN, out psDataOUT, out pStError);
+                pDataOUT = psDataOUT;
+                return result;
+            }
+            catch (Exception ex)
+            {
+                throw new COMException(ex.GetType().FullName + "  " + ex.Message);
+            }
+        }
+
+        public void Dispose()
+        {
+            if (com != null)
+            {
+                if (((System.ServiceModel.IClientChannel)com).State == System.ServiceModel.CommunicationState.Faulted)
+                    ((System.ServiceModel.IClientChannel)com).Abort();
+                else
+                    ((System.ServiceModel.IClientChannel)com).Close();
+            }
+                
+        }
+        #endregion
+    }
+
+}
