@@ -10,7 +10,7 @@ namespace KNmSemhnBD
     [Guid("0DD81B4A-3251-4120-BE2E-F04233A1CD45")]
     public interface IAppServerBridge
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string pStDireccion, string pStServicio);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();
@@ -36,8 +36,8 @@ namespace KNmSemhnBD
         private object g_data_in = null;
         private object g_data_out = null;
         private string g_Txterror = null;
-        private string g_valueA = null;
-        private string g_valueB = null;
+        private string g_direccion = null;
+        private string g_servicio = null;
 
 
         public KNmSemhn()
@@ -47,7 +47,7 @@ namespace KNmSemhnBD
 
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_direccion, g_servicio);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
                 throw new COMException(g_Txterror);
         }
@@ -266,12 +266,12 @@ namespace KNmSemhnBD
         #endregion
         
         #region Additional API Functions
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string pStDireccion, string pStServicio)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_direccion = pStDireccion;
+            g_servicio = pStServicio;
             
-            com = new ServiceWrapper<IKNmSemhnWCF>(valueA, valueB).Channel;
+            com = new ServiceWrapper<IKNmSemhnWCF>(pStDireccion, pStServicio).Channel;
             
         }
         private void OnChannelFaulted(object sender, EventArgs e)
