@@ -87,10 +87,10 @@ namespace KNmSemhnBD
         public object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref object Params, ref object OwnerData)
         {
             if (CommandText == null) CommandText = "";
-            if (Params is System.DBNull) Params = "";
+            if (Params is DBNull) Params = "";
 
             object[] pars;
-            if (Params is object[] && !(Params is System.DBNull))
+            if (Params is object[])
                 pars = (object[])Params;
             else
             {
@@ -131,7 +131,7 @@ namespace KNmSemhnBD
         public object AS_DataRequest(string ProviderName, object Data)
         {
             object[] pars;
-            if (!(Data is System.DBNull))
+            if (!(Data is DBNull))
                 pars = (object[])Data;
             else
             {
@@ -318,7 +318,7 @@ namespace KNmSemhnBD
         public int Generic(object pDataIN, out object pDataOUT)
         {
             object[] parse;
-            if (pDataIN is System.DBNull)
+            if (pDataIN is DBNull)
             {
                 parse = new object[1];
                 parse[0] = "";
@@ -525,10 +525,10 @@ namespace KNmSemhnBD
         {
             if (com != null)
             {
-                if (((System.ServiceModel.IClientChannel)com).State == System.ServiceModel.CommunicationState.Faulted)
-                    ((System.ServiceModel.IClientChannel)com).Abort();
+                if (((IClientChannel)com).State == CommunicationState.Faulted)
+                    ((IClientChannel)com).Abort();
                 else
-                    ((System.ServiceModel.IClientChannel)com).Close();
+                    ((IClientChannel)com).Close();
             }
                 
         }
