@@ -141,8 +141,7 @@ namespace KNmSemhnBD
 
             try
             {
-                var result = com.AS_DataRequest(ProviderName, pars);
-                return result;
+                return com.AS_DataRequest(ProviderName, pars);
             }
             catch (FaultException ex)
             {
@@ -151,8 +150,7 @@ namespace KNmSemhnBD
             catch (CommunicationException ex)
             {
                 InicializaServer();
-                var result = com.AS_DataRequest(ProviderName, pars);
-                return result;
+                return com.AS_DataRequest(ProviderName, pars);
             }
             catch (TimeoutException ex)
             {
@@ -285,10 +283,9 @@ namespace KNmSemhnBD
             {
                 g_data_in = p_data_in;
 
-                var data_in = (object[])p_data_in;
                 object[] data_out;
 
-                var result = com.ProgramLogin(data_in, out data_out, out p_txtError);
+                var result = com.ProgramLogin((object[])p_data_in, out data_out, out p_txtError);
                 
                 p_data_out = data_out;
                 return result;
@@ -317,22 +314,22 @@ namespace KNmSemhnBD
 
         public int Generic(object pDataIN, out object pDataOUT)
         {
-            object[] parse;
+            object[] pars;
             if (pDataIN is DBNull)
             {
-                parse = new object[1];
-                parse[0] = "";
+                pars = new object[1];
+                pars[0] = "";
             }
             else
-                parse = (object[])pDataIN;
+                pars = (object[])pDataIN;
 
             try
             {
-                object[] pDataOut;
+                object[] psDataOUT;
 
-                var result = com.Generic(parse, out pDataOut);
+                var result = com.Generic(pars, out psDataOUT);
 
-                pDataOUT = pDataOut;
+                pDataOUT = psDataOUT;
                 return result;
             }
             catch (FaultException ex)
@@ -405,12 +402,11 @@ namespace KNmSemhnBD
         {
             try
             {
-                var pArrPrograma_trans = (object[])pArrPrograma;
-                object[] pDataOut;
+                object[] psDataOUT;
 
-                com.BuscarPathProgramaArreglo(pArrPrograma_trans, pStParams, pStTipUsua, pStCodUsua, out pDataOut);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out psDataOUT);
 
-                pDataOUT = pDataOut;
+                pDataOUT = psDataOUT;
             }
             catch (FaultException ex)
             {
@@ -434,11 +430,7 @@ namespace KNmSemhnBD
         {
             try
             {
-                var psDataIN = (object[])pDataIN;
-
-                var result = com.GenerarRMT(psDataIN);
-
-                return result;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (FaultException ex)
             {
@@ -462,8 +454,7 @@ namespace KNmSemhnBD
         {
             try
             {
-                var parsed = (object[])pDataIN;
-                com.AsignaEmpresa(parsed);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (FaultException ex)
             {
@@ -487,9 +478,8 @@ namespace KNmSemhnBD
         {
             try
             {
-                var psDataIN = (object[])pDataIN;
                 object[] psDataOUT;
-                var result = com.EjecutarSQL(psDataIN, out psDataOUT, out pStError);
+                var result = com.EjecutarSQL((object[])pDataIN, out psDataOUT, out pStError);
                 pDataOUT = psDataOUT;
                 return result;
             }
@@ -500,18 +490,16 @@ namespace KNmSemhnBD
             catch (CommunicationException ex)
             {
                 InicializaServer();
-                var psDataIN = (object[])pDataIN;
                 object[] psDataOUT;
-                var result = com.EjecutarSQL(psDataIN, out psDataOUT, out pStError);
+                var result = com.EjecutarSQL((object[])pDataIN, out psDataOUT, out pStError);
                 pDataOUT = psDataOUT;
                 return result;
             }
             catch (TimeoutException ex)
             {
                 InicializaServer();
-                var psDataIN = (object[])pDataIN;
                 object[] psDataOUT;
-                var result = com.EjecutarSQL(psDataIN, out psDataOUT, out pStError);
+                var result = com.EjecutarSQL((object[])pDataIN, out psDataOUT, out pStError);
                 pDataOUT = psDataOUT;
                 return result;
             }
