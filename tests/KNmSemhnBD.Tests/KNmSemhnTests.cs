@@ -48,7 +48,7 @@ namespace KNmSemhnBD.Tests
         }
 
         [Fact]
-        public void ProgramLogin_ResponseCeroConDatosOUnoConElErrorDelServidor()
+        public void ProgramLogin_RespondeCeroConDatosOUnoConElErrorDelServidor()
         {
             object datos;
             string error;
